@@ -133,9 +133,8 @@ namespace com.selmelin
 
                 EventWriter.Info(allExecs);
 
-                // With no late rows Fill never runs, the dataset has no tables, and this indexer
-                // throws.
-                return ds.Tables[0];
+                // With no late rows Fill never runs, so an empty table comes back.
+                return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
             }
             catch (Exception ex)
             {

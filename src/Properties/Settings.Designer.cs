@@ -162,5 +162,89 @@ where Day = DATENAME(dw,GETDATE())
                 return ((string)(this["SelectSessionEnd"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute(".\\BPSINSTANCE")]
+        public string Instance {
+            get {
+                return ((string)(this["Instance"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("BPSPatients")]
+        public string Database {
+            get {
+                return ((string)(this["Database"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("bpsrawdata")]
+        public string UID {
+            get {
+                return ((string)(this["UID"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<password>")]
+        public string PWD {
+            get {
+                return ((string)(this["PWD"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"SELECT a1.Provider, a1.AppointmentDate, MIN(a1.AppointmentTime) As AppointmentTime
+FROM BPS_Appointments a1
+WHERE a1.AppointmentDate = DATEADD(dd, 0, DATEDIFF(dd, 0, GETDATE()))
+AND a1.ArrivalTime > 0
+AND a1.ConsultationTime = 0
+AND a1.AppointmentTime < (3600 * DATEPART(hour,GETDATE()) + 60 * DATEPART(minute,GETDATE()) + DATEPART(second,GETDATE()))
+GROUP BY a1.Provider, a1.AppointmentDate
+")]
+        public string SelectLates {
+            get {
+                return ((string)(this["SelectLates"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"SELECT p.INTERNALID As InternalID, p.MOBILEPHONE As MobilePhone, r.REASON As Reason, r.DUEDATE As DueDate
+FROM RECALLS r, PATIENTS p
+WHERE r.INTERNALID = p.INTERNALID
+AND r.DUEDATE <= GETDATE()
+order by r.DUEDATE
+")]
+        public string SelectToRecall {
+            get {
+                return ((string)(this["SelectToRecall"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"SELECT a1.Provider, a1.Patient, a1.AppointmentTime, p.MOBILEPHONE As MobilePhone
+FROM BPS_Appointments a1, PATIENTS p
+WHERE a1.AppointmentDate = @AppointmentDate
+AND a1.Provider = @Provider
+AND a1.AppointmentTime > @AppointmentTime
+AND a1.ArrivalTime = 0
+AND a1.InternalID = p.INTERNALID
+AND p.CONSENTSMSREMINDER = 1
+order by a1.AppointmentTime
+")]
+        public string SelectToNotify {
+            get {
+                return ((string)(this["SelectToNotify"]));
+            }
+        }
     }
 }
