@@ -35,7 +35,7 @@ namespace com.selmelin
             for (int i = 0; i < codes.Length; i++)
             {
                 names[i] = "@Provider" + i;
-                sc.Parameters.Add(names[i], SqlDbType.NVarChar).Value = codes[i].Trim();
+                sc.Parameters.Add(names[i], SqlDbType.NVarChar).Value = codes[i];
             }
             sc.CommandText = com.selmelin.Properties.Settings.Default.SelectAppointments
                 .Replace("@ProviderList", "(" + string.Join(",", names) + ")");
