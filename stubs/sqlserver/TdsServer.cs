@@ -110,8 +110,7 @@ namespace com.selmelin.stubs
                                 }
                                 catch (Exception e)
                                 {
-                                    Error(w, 50000, 16, e.Message);
-                                    Done(w, 0xFE, 0x02, -1);
+                                    Error(w, 0xFE, 50000, 16, e.Message);
                                     break;
                                 }
                                 Execute(stmt, args, true, w);
@@ -120,8 +119,7 @@ namespace com.selmelin.stubs
                                 Done(w, 0xFD, 0x20, -1);
                                 break;
                             default:
-                                Error(w, 50000, 16, "Unsupported TDS message type " + type);
-                                Done(w, 0xFD, 0x02, -1);
+                                Error(w, 0xFD, 50000, 16, "Unsupported TDS message type " + type);
                                 break;
                         }
                         Send(s, reply.ToArray());
@@ -205,8 +203,7 @@ namespace com.selmelin.stubs
             string login = field(40);
             if (login != user || Encoding.Unicode.GetString(pwd) != password)
             {
-                Error(w, 18456, 14, "Login failed for user '" + login + "'.");
-                Done(w, 0xFD, 0x02, -1);
+                Error(w, 0xFD, 18456, 14, "Login failed for user '" + login + "'.");
                 return false;
             }
             Token(w, 0xE3, b =>
@@ -350,8 +347,7 @@ namespace com.selmelin.stubs
                 }
                 catch (Exception e)
                 {
-                    Error(w, 50000, 16, e.Message);
-                    Done(w, last, 0x02, -1);
+                    Error(w, last, 50000, 16, e.Message);
                 }
             }
         }
@@ -447,7 +443,10 @@ namespace com.selmelin.stubs
             w.Write(Math.Max(count, 0));
         }
 
-        static void Error(BinaryWriter w, int number, byte severity, string message)
+        /// <summary>
+        /// Writes an ERROR token and the DONE token (of the given kind) that ends the failed request.
+        /// </summary>
+        static void Error(BinaryWriter w, byte done, int number, byte severity, string message)
         {
             Token(w, 0xAA, b =>
             {
@@ -460,6 +459,7 @@ namespace com.selmelin.stubs
                 BVarChar(b, "");
                 b.Write(1);
             });
+            Done(w, done, 0x02, -1);
         }
 
         static void Token(BinaryWriter w, byte token, Action<BinaryWriter> body)
