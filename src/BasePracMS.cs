@@ -156,7 +156,7 @@ namespace com.selmelin
                 {
                     query = query.Replace(p.ParameterName, "'" + p.Value.ToString() + "'");
                 }
-                else if (p.SqlDbType == SqlDbType.DateTime)
+                else if (p.SqlDbType == SqlDbType.DateTime && !(p.Value is DBNull))
                 {
                     DateTime parm = DateTime.Parse(p.SqlValue.ToString());
                     string sDetail;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.IO;
 using System.Data;
@@ -190,6 +191,7 @@ namespace com.selmelin
             if (dt.Rows.Count > 0)
                 this.SelmeLin.updateDetails("apptstatus", dt);
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void doVersionUpgrade(VersionException vex)
         {
             if (agentUpgrade_in_progress)
@@ -305,7 +307,7 @@ namespace com.selmelin
                     foreach (DataColumn dc in dr.Table.Columns)
                     {
                         columnName = Regex.Replace(dc.ColumnName, "\0", "");   // need to remove strange char which turns up in some columns
-                        values["appt[" + row + "][" + columnName + "]"] = dr[columnName].ToString().Trim();
+                        values["appt[" + row + "][" + columnName + "]"] = dr[dc].ToString().Trim();
                     }
                     row++;
                 }

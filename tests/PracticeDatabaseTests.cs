@@ -56,6 +56,9 @@ namespace GaltaNor.Tests
             Assert.Equal(new[] { "DRA", "DRB" }, Column(lates, "Provider").OrderBy(p => p));
             Assert.Equal(new[] { "Bob Ng", "Dee Fox" }, Column(bp.getNotifyDetails(lates), "Patient").OrderBy(p => p));
             Assert.Empty(bp.getNotifyDetails(lates.Clone()).Rows);
+            DataTable noDate = lates.Clone();
+            noDate.Rows.Add("DRA", DBNull.Value, 0);
+            Assert.Empty(bp.getNotifyDetails(noDate).Rows);
         }
 
         [Fact]
