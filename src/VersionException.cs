@@ -17,7 +17,7 @@ namespace com.selmelin
 
             object json = parser.Parse(message);
             JsonPathSelection jps = new JsonPathSelection(json);
-            var nodes = jps.SelectNodes("$.Exception");  // Note we are selecting generic methods and so casting the return object to it's expected value.
+            // Note we are selecting generic methods and so casting the return object to it's expected value.
             FromVersion = (string)jps.SelectNodes("$.Exception.FromVersion")[0].Value;
             ToVersion = (string)jps.SelectNodes("$.Exception.ToVersion")[0].Value;
         }

@@ -328,7 +328,6 @@ namespace com.selmelin
             using (var client = new WebClient())
             {
                 string upgrader_file = url + "/GaltaNorUpdaterExe";
-                var values = new NameValueCollection();
                 string Path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "/";
 
                 // The location for the upgrader MUST BE THE SAME DIRECTORY AS THE GALTANOR.
